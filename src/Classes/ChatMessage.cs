@@ -1,0 +1,6 @@
+namespace PABHtml.Classes
+{
+    public class ChatMessage
+    {
+    }
+}

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="PABHtml.WebApiApplication" Language="C#" %>

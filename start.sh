@@ -1,0 +1,45 @@
+#!/usr/bin/env bash
+# Installs what is missing from Debian, prepares PostgreSQL and builds the back end; then either runs
+# the tests (./start.sh test) or serves src/ at http://127.0.0.1:8080/ through nginx and fastcgi-mono-server4.
+set -euo pipefail
+cd "$(dirname "$0")"
+root=$(pwd)
+
+missing=""
+for package in mono-complete mono-fastcgi-server4 nginx-light postgresql libgdiplus libmono-system-web-mvc3.0-cil; do
+    dpkg -s "$package" >/dev/null 2>&1 || missing="$missing $package"
+done
+if [ -n "$missing" ]; then
+    apt-get update
+    DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
+fi
+
+pg_ctlcluster 15 main start 2>/dev/null || true
+until pg_isready -h 127.0.0.1 -q; do sleep 1; done
+if ! su postgres -c "psql -tAc \"select 1 from pg_roles where rolname = 'pab'\"" | grep -q 1; then
+    su postgres -c "psql -c \"create role pab login password 'pab'\""
+    su postgres -c "createdb -O pab pab"
+    PGPASSWORD=pab psql -h 127.0.0.1 -U pab -d pab -v ON_ERROR_STOP=1 -q -f src/App_Data/schema.sql
+fi
+
+export MONO_IOMAP=all
+if [ "${1:-}" = "test" ]; then
+    exec dotnet test tests
+fi
+
+dotnet build src/PABHtml.csproj
+cat > /etc/nginx/conf.d/pab.conf <<CONF
+server {
+    listen 127.0.0.1:8080;
+    root $root/src;
+    location / {
+        include /etc/nginx/fastcgi_params;
+        fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+        fastcgi_param PATH_INFO "";
+        fastcgi_pass 127.0.0.1:9000;
+    }
+}
+CONF
+nginx -s reload 2>/dev/null || nginx
+echo "serving http://127.0.0.1:8080/"
+exec fastcgi-mono-server4 /applications=/:"$root/src" /socket=tcp:127.0.0.1:9000
