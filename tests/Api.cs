@@ -12,6 +12,10 @@ using Newtonsoft.Json.Linq;
 using Npgsql;
 using PAB.DataAccess;
 using PABHtml.App_Start;
+using Xunit;
+
+// The tests share HttpContext.Current and the database's rows.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace PABHtml.Tests
 {
@@ -20,6 +24,7 @@ namespace PABHtml.Tests
     public static class Api
     {
         public static readonly string WebRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src"));
+        static readonly string connectionString = ConfigurationManager.ConnectionStrings["PayAnyBizDB"].ConnectionString;
         static readonly HttpClient client;
 
         static Api()
@@ -38,7 +43,7 @@ namespace PABHtml.Tests
 
         public static NpgsqlConnection Db()
         {
-            return new NpgsqlConnection(ConfigurationManager.ConnectionStrings["PayAnyBizDB"].ConnectionString);
+            return new NpgsqlConnection(connectionString);
         }
 
         public static void SignIn(string userName)

@@ -5,7 +5,6 @@ using System.Data;
 using System.Linq;
 using Breeze.ContextProvider;
 using Dapper;
-using Newtonsoft.Json.Linq;
 using Npgsql;
 using PAB.Model;
 
@@ -25,7 +24,7 @@ namespace PAB.DataAccess
         public int PayorVerified { get; set; }
     }
 
-    public class PABRepository : IPABRepository
+    public class PABRepository : ContextProvider, IPABRepository
     {
         public enum EGroupNotify
         {
@@ -108,12 +107,33 @@ namespace PAB.DataAccess
 
         public string Metadata
         {
-            get { throw new NotImplementedException(); }
+            get { return BuildJsonMetadata(typeof(Transaction).Assembly.GetTypes().Where(t => t.IsPublic && t.Namespace == typeof(Transaction).Namespace)); }
         }
 
-        public SaveResult SaveChanges(JObject saveBundle)
+        // Stores a Breeze save bundle in one database transaction; added rows get the database's keys.
+        protected override List<KeyMapping> SaveChangesCore(List<EntityInfo> entityInfos)
         {
-            throw new NotImplementedException();
+            var keyMappings = new List<KeyMapping>();
+            using (var db = Open())
+            using (var transaction = db.BeginTransaction())
+            {
+                foreach (var info in entityInfos)
+                {
+                    var key = info.Entity.GetType().GetProperty("Id");
+                    if (info.EntityState == EntityState.Added)
+                    {
+                        var tempValue = key.GetValue(info.Entity);
+                        key.SetValue(info.Entity, Insert(db, info.Entity, transaction));
+                        keyMappings.Add(new KeyMapping { EntityTypeName = info.Entity.GetType().FullName, TempValue = tempValue, RealValue = key.GetValue(info.Entity) });
+                    }
+                    else if (info.EntityState == EntityState.Modified)
+                        Update(db, info.Entity, transaction);
+                    else
+                        Delete(db, info.Entity.GetType(), (int)key.GetValue(info.Entity), transaction);
+                }
+                transaction.Commit();
+            }
+            return keyMappings;
         }
 
         public IQueryable<Transaction> getCustomerTransactions()
