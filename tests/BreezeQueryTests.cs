@@ -92,6 +92,13 @@ namespace PABHtml.Tests
         }
 
         [Fact]
+        public void RestrictedTestActionIsRefused()
+        {
+            var refusal = Api.Get("breeze/Breeze/Test", Data.UserA);
+            Assert.Equal("You do not have the necessary permission to perform this action", (string)refusal["ExceptionMessage"]);
+        }
+
+        [Fact]
         public void HomeIndexShowsTheRequestUrl()
         {
             Api.SignIn(null);
