@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 root=$(pwd)
 
 missing=""
-for package in mono-complete mono-fastcgi-server4 nginx-light postgresql libgdiplus libmono-system-web-mvc3.0-cil; do
+for package in mono-complete mono-fastcgi-server4 nginx-light postgresql libgdiplus libmono-system-web-mvc3.0-cil fonts-dejavu-core; do
     dpkg -s "$package" >/dev/null 2>&1 || missing="$missing $package"
 done
 if [ -n "$missing" ]; then

@@ -9,7 +9,7 @@ using System.Web.Http;
 
 namespace PABHtml.Controllers
 {
-    public class Captcha : ApiController
+    public class CaptchaController : ApiController
     {
 
         public byte[] Get()
@@ -18,7 +18,7 @@ namespace PABHtml.Controllers
 
 
 
-            return ReadBytes(@"\" + GenerateCaptchaImage(text));
+            return ReadBytes(Path.Combine(Path.GetTempPath(), GenerateCaptchaImage(text)));
 
         }
 
@@ -57,7 +57,7 @@ namespace PABHtml.Controllers
 
             Font aFont;
             int j;
-            Image aImage = Image.FromFile(@"\images\imageBack.jpg");
+            Image aImage = Image.FromFile(HttpContext.Current.Server.MapPath("~/images/imageBack.jpg"));
 
 
             Bitmap aBitmap = new Bitmap(aImage);
@@ -84,7 +84,7 @@ namespace PABHtml.Controllers
 
             String fName = new Random().Next().ToString() + ".gif";
 
-            aBitmap.Save(@"\" + fName, ImageFormat.Gif);
+            aBitmap.Save(Path.Combine(Path.GetTempPath(), fName), ImageFormat.Gif);
 
             aBitmap.Dispose();
 
