@@ -2,7 +2,6 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Net.Http;
-using System.Runtime.CompilerServices;
 using System.Security.Principal;
 using System.Web;
 using System.Web.Hosting;
@@ -10,7 +9,6 @@ using System.Web.Http;
 using Dapper;
 using Newtonsoft.Json.Linq;
 using Npgsql;
-using PAB.DataAccess;
 using PABHtml.App_Start;
 using Xunit;
 
@@ -24,16 +22,14 @@ namespace PABHtml.Tests
     public static class Api
     {
         public static readonly string WebRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src"));
-        static readonly string connectionString = ConfigurationManager.ConnectionStrings["PayAnyBizDB"].ConnectionString;
         static readonly HttpClient client;
 
         static Api()
         {
-            AppDomain.CurrentDomain.SetData(".appPath", WebRoot);
+            AppDomain.CurrentDomain.SetData(".appPath", WebRoot + "/");
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".:!MonoAspNetHostedApp!:.", "yes");
             Bootstrapper.Intit();
-            // The configuration is read before any HttpContext exists, as the server reads it at start.
-            RuntimeHelpers.RunClassConstructor(typeof(PABRepository).TypeHandle);
             var config = new HttpConfiguration();
             WebApiConfig.Register(config);
             config.DependencyResolver = GlobalConfiguration.Configuration.DependencyResolver;
@@ -43,7 +39,7 @@ namespace PABHtml.Tests
 
         public static NpgsqlConnection Db()
         {
-            return new NpgsqlConnection(connectionString);
+            return new NpgsqlConnection(ConfigurationManager.ConnectionStrings["PayAnyBizDB"].ConnectionString);
         }
 
         public static void SignIn(string userName)
