@@ -16,11 +16,16 @@ fi
 
 pg_ctlcluster 15 main start 2>/dev/null || true
 until pg_isready -h 127.0.0.1 -q; do sleep 1; done
-if ! su postgres -c "psql -tAc \"select 1 from pg_roles where rolname = 'pab'\"" | grep -q 1; then
+su postgres -c "psql -tAc \"select 1 from pg_roles where rolname = 'pab'\"" | grep -q 1 ||
     su postgres -c "psql -c \"create role pab login password 'pab'\""
+# The tests start from a new database; the program keeps the one it has.
+[ "${1:-}" != "test" ] || su postgres -c "dropdb --force --if-exists pab"
+if ! su postgres -c "psql -lqtA" | grep -q "^pab|"; then
     su postgres -c "createdb -O pab pab"
     PGPASSWORD=pab psql -h 127.0.0.1 -U pab -d pab -v ON_ERROR_STOP=1 -q -f src/App_Data/schema.sql
 fi
+# The pickup folder of Web.config's mail settings.
+mkdir -p /var/tmp/pab-mail
 
 export MONO_IOMAP=all
 if [ "${1:-}" = "test" ]; then

@@ -72,23 +72,32 @@ namespace PABHtml.Tests
         {
             using (var db = Api.Db())
             {
-                Func<string, int> insert = sql => db.ExecuteScalar<int>(sql + " returning Id");
-                A = insert("insert into Customers default values");
-                B = insert("insert into Customers default values");
-                C = insert("insert into Customers default values");
+                Func<string, object, int> insert = (sql, param) => db.ExecuteScalar<int>(sql + " returning Id", param);
+                A = insert("insert into Customers (Name) values (@name)", new { name = "Alpha" });
+                B = insert("insert into Customers (Name) values (@name)", new { name = "Beta" });
+                C = insert("insert into Customers (Name) values (@name)", new { name = "Gamma" });
                 UserAId = db.ExecuteScalar<int>("insert into UserProfile (UserName) values (@UserA) returning UserId", new { UserA });
-                db.Execute("insert into Users (Id, CustomerId) values (@UserAId, @A)", new { UserAId, A });
+                db.Execute("insert into Users (Id, CustomerId, Email) values (@UserAId, @A, @UserA || '@alpha.test')", new { UserAId, A, UserA });
                 db.Execute("insert into CustomerRelations (CustomerId) values (@A), (@B)", new { A, B });
-                const string txn = "insert into Transactions (BillerId, PayorId, UserId, TransactionStatusId) values (@biller, @payor, @UserAId, (select Id from TransactionStatuses where Description = @status)) returning Id";
-                TxnAB = db.ExecuteScalar<int>(txn, new { biller = A, payor = B, UserAId, status = "Approved" });
-                TxnBA = db.ExecuteScalar<int>(txn, new { biller = B, payor = A, UserAId, status = "Disputed" });
-                TxnBC = db.ExecuteScalar<int>(txn, new { biller = B, payor = C, UserAId, status = "Approved" });
+                var lookups = new
+                {
+                    type = insert("insert into TransactionTypes (Description) values ('Invoice')", null),
+                    area = insert("insert into BizAreas (Description) values ('Freight')", null),
+                    reason = insert("insert into DisputeReasons (Description) values ('Wrong amount')", null),
+                    category = insert("insert into DisputeCategories (Description) values ('Billing')", null),
+                    UserAId
+                };
+                const string txn = "insert into Transactions (BillerId, PayorId, UserId, TransactionTypeId, BizAreaId, TransactionStatusId) values (@biller, @payor, @UserAId, @type, @area, (select Id from TransactionStatuses where Description = @status)) returning Id";
+                TxnAB = db.ExecuteScalar<int>(txn, new { biller = A, payor = B, lookups.UserAId, lookups.type, lookups.area, status = "Approved" });
+                TxnBA = db.ExecuteScalar<int>(txn, new { biller = B, payor = A, lookups.UserAId, lookups.type, lookups.area, status = "Disputed" });
+                TxnBC = db.ExecuteScalar<int>(txn, new { biller = B, payor = C, lookups.UserAId, lookups.type, lookups.area, status = "Approved" });
                 foreach (var id in new[] { TxnAB, TxnBA, TxnBC })
                 {
-                    foreach (var table in new[] { "TransactionRelatedNumbers", "TransactionDisputeDetails", "TransactionComments", "PABTasks" })
+                    foreach (var table in new[] { "TransactionRelatedNumbers", "TransactionComments", "PABTasks" })
                         db.Execute("insert into " + table + " (TransactionId) values (@id)", new { id });
+                    db.Execute("insert into TransactionDisputeDetails (TransactionId, DisputeReasonId, DisputeCategoryId) values (@id, @reason, @category)", new { id, lookups.reason, lookups.category });
                     db.Execute("insert into TransactionHistories (TransactionId, MofidiedOn) values (@id, now() - interval '1 day'), (@id, now())", new { id });
-                    db.Execute("insert into TransactionAttachments (TransactionId, AttachmentType, Active, ViewableByOtherParty) values (@id, 1, true, false)", new { id });
+                    db.Execute("insert into TransactionAttachments (TransactionId, AttachmentType, FileName, FilePath, Active, ViewableByOtherParty) values (@id, 1, 'stored.bin', 'notice.pdf', true, false)", new { id });
                 }
             }
         }

@@ -1,13 +1,13 @@
 -- The tables of PAB.Model (EF's plural names) and the membership table UserProfile.
-create table Customers (Id serial primary key);
+create table Customers (Id serial primary key, Name text);
 create table UserProfile (UserId serial primary key, UserName text unique not null);
-create table Users (Id int primary key references UserProfile, CustomerId int references Customers);
+create table Users (Id int primary key references UserProfile, CustomerId int references Customers, Email text);
 create table CustomerRelations (Id serial primary key, CustomerId int references Customers);
 create table TransactionStatuses (Id serial primary key, Description text);
-create table TransactionTypes (Id serial primary key);
-create table BizAreas (Id serial primary key);
-create table DisputeReasons (Id serial primary key);
-create table DisputeCategories (Id serial primary key);
+create table TransactionTypes (Id serial primary key, Description text);
+create table BizAreas (Id serial primary key, Description text);
+create table DisputeReasons (Id serial primary key, Description text);
+create table DisputeCategories (Id serial primary key, Description text);
 create table Cities (Id serial primary key);
 create table Countries (Id serial primary key);
 create table States (Id serial primary key);

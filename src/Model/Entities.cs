@@ -31,6 +31,7 @@ namespace PAB.Model
     public class TransactionType
     {
         public int Id { get; set; }
+        public string Description { get; set; }
     }
 
     public class TransactionRelatedNumber
@@ -86,6 +87,7 @@ namespace PAB.Model
     {
         public int Id { get; set; }
         public int? CustomerId { get; set; }
+        public string Email { get; set; }
 
         public Customer Customer { get; set; }
     }
@@ -93,6 +95,7 @@ namespace PAB.Model
     public class Customer
     {
         public int Id { get; set; }
+        public string Name { get; set; }
     }
 
     public class CustomerRelation
@@ -104,16 +107,19 @@ namespace PAB.Model
     public class BizArea
     {
         public int Id { get; set; }
+        public string Description { get; set; }
     }
 
     public class DisputeReason
     {
         public int Id { get; set; }
+        public string Description { get; set; }
     }
 
     public class DisputeCategory
     {
         public int Id { get; set; }
+        public string Description { get; set; }
     }
 
     public class City

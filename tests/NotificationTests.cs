@@ -1,0 +1,53 @@
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Net.Configuration;
+using System.Net.Http;
+using System.Text;
+using Xunit;
+
+namespace PABHtml.Tests
+{
+    public class NotificationTests
+    {
+        static readonly string Pickup = ((SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp")).SpecifiedPickupDirectory.PickupDirectoryLocation;
+        static readonly string Documents = Path.Combine(Api.WebRoot, "documents", Data.TxnBA.ToString(), "1", Data.A.ToString());
+
+        // Asks for the notice on the transaction that B bills A for and A disputes; returns the answer and the message written.
+        static string[] Notify()
+        {
+            var before = Directory.GetFiles(Pickup);
+            var request = new HttpRequestMessage(HttpMethod.Post, "api/Notification")
+            {
+                Content = new StringContent("{\"emailTemplate\":2,\"TransactionId\":" + Data.TxnBA + ",\"NotifyPayorId\":" + Data.A + "}", Encoding.UTF8, "application/json")
+            };
+            var answer = Api.Send(request).Content.ReadAsStringAsync().Result;
+            return new[] { answer, File.ReadAllText(Directory.GetFiles(Pickup).Except(before).Single()) };
+        }
+
+        [Fact]
+        public void DisputedTransactionNoticeGoesToThePayorsUserWithTheStoredAttachment()
+        {
+            Directory.CreateDirectory(Documents);
+            File.WriteAllText(Path.Combine(Documents, "stored.bin"), "attached");
+
+            var sent = Notify();
+            Assert.Equal("\"ok\"", sent[0]);
+            Assert.Contains("To: " + Data.UserA + "@alpha.test", sent[1]);
+            foreach (var text in new[] { "Disputed", "Beta", "Alpha", "Freight", "Invoice", "Wrong amount", "Billing", "notice.pdf" })
+                Assert.Contains(text, sent[1]);
+        }
+
+        [Fact]
+        public void MissingAttachmentFileStillSendsTheNotice()
+        {
+            foreach (var name in new[] { "stored.bin", "notice.pdf" })
+                File.Delete(Path.Combine(Documents, name));
+
+            var sent = Notify();
+            Assert.Equal("\"ok\"", sent[0]);
+            Assert.Contains("Wrong amount", sent[1]);
+            Assert.DoesNotContain("notice.pdf", sent[1]);
+        }
+    }
+}
