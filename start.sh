@@ -14,8 +14,8 @@ if [ -n "$missing" ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
 fi
 
-pg_ctlcluster 15 main start 2>/dev/null || true
-until pg_isready -h 127.0.0.1 -q; do sleep 1; done
+pg_ctlcluster "$(ls /usr/lib/postgresql | tail -n 1)" main start 2>/dev/null || true
+timeout 60 bash -c 'until pg_isready -h 127.0.0.1 -q; do sleep 1; done'
 su postgres -c "psql -tAc \"select 1 from pg_roles where rolname = 'pab'\"" | grep -q 1 ||
     su postgres -c "psql -c \"create role pab login password 'pab'\""
 # The tests start from a new database; the program keeps the one it has.
