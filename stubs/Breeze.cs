@@ -49,7 +49,7 @@ namespace Breeze.ContextProvider
 
         protected abstract List<KeyMapping> SaveChangesCore(List<EntityInfo> entityInfos);
 
-        static bool IsDataProperty(PropertyInfo property)
+        protected static bool IsDataProperty(PropertyInfo property)
         {
             return property.PropertyType.IsValueType || property.PropertyType == typeof(string);
         }

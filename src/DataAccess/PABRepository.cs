@@ -69,9 +69,7 @@ namespace PAB.DataAccess
         // The value columns of an entity; navigation properties and collections are not stored.
         static List<string> Columns(Type type)
         {
-            return type.GetProperties()
-                .Where(p => p.Name != "Id" && (p.PropertyType.IsValueType || p.PropertyType == typeof(string)))
-                .Select(p => p.Name).ToList();
+            return type.GetProperties().Where(p => p.Name != "Id" && IsDataProperty(p)).Select(p => p.Name).ToList();
         }
 
         static int Insert(IDbConnection db, object entity, IDbTransaction transaction = null)
@@ -101,8 +99,7 @@ namespace PAB.DataAccess
 
         public void SetUserInfo(int userId)
         {
-            var user = RowById<User>(userId);
-            customerId = user == null || user.CustomerId == null ? -1 : user.CustomerId.Value;
+            customerId = RowById<User>(userId)?.CustomerId ?? -1;
         }
 
         public string Metadata
