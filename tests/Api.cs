@@ -26,6 +26,7 @@ namespace PABHtml.Tests
 
         static Api()
         {
+            // As the server does: src/ is a hosted app, so Mono reads src/Web.config while a request runs.
             AppDomain.CurrentDomain.SetData(".appPath", WebRoot + "/");
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             AppDomain.CurrentDomain.SetData(".:!MonoAspNetHostedApp!:.", "yes");
@@ -34,7 +35,7 @@ namespace PABHtml.Tests
             WebApiConfig.Register(config);
             config.DependencyResolver = GlobalConfiguration.Configuration.DependencyResolver;
             config.IncludeErrorDetailPolicy = IncludeErrorDetailPolicy.Always;
-            client = new HttpClient(new HttpServer(config));
+            client = new HttpClient(new HttpServer(config)) { BaseAddress = new Uri("http://localhost/") };
         }
 
         public static NpgsqlConnection Db()
@@ -52,7 +53,7 @@ namespace PABHtml.Tests
         public static HttpResponseMessage Send(HttpRequestMessage request, string userName = null)
         {
             SignIn(userName);
-            return client.SendAsync(new HttpRequestMessage(request.Method, "http://localhost/" + request.RequestUri) { Content = request.Content }).Result;
+            return client.SendAsync(request).Result;
         }
 
         public static JToken Get(string path, string userName = null)
