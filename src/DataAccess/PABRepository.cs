@@ -80,16 +80,16 @@ namespace PAB.DataAccess
             return db.ExecuteScalar<int>(sql, entity, transaction);
         }
 
-        static int Update(IDbConnection db, object entity, IDbTransaction transaction = null)
+        static void Update(IDbConnection db, object entity, IDbTransaction transaction = null)
         {
             var sql = string.Format("update {0} set {1} where Id = @Id", Table(entity.GetType()),
                 string.Join(", ", Columns(entity.GetType()).Select(c => c + " = @" + c)));
-            return db.Execute(sql, entity, transaction);
+            db.Execute(sql, entity, transaction);
         }
 
-        static int Delete(IDbConnection db, Type type, int id, IDbTransaction transaction = null)
+        static void Delete(IDbConnection db, Type type, int id, IDbTransaction transaction = null)
         {
-            return db.Execute(string.Format("delete from {0} where Id = @id", Table(type)), new { id }, transaction);
+            db.Execute(string.Format("delete from {0} where Id = @id", Table(type)), new { id }, transaction);
         }
 
         IQueryable<T> RowsOfCustomerTransactions<T>()
