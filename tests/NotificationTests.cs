@@ -1,3 +1,4 @@
+using Dapper;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -14,12 +15,12 @@ namespace PABHtml.Tests
         static readonly string Documents = Path.Combine(Api.WebRoot, "documents", Data.TxnBA.ToString(), "1", Data.A.ToString());
 
         // Asks for the notice on the transaction that B bills A for and A disputes; returns the answer and the message written.
-        static string[] Notify()
+        static string[] Notify(int transactionId)
         {
             var before = Directory.GetFiles(Pickup);
             var request = new HttpRequestMessage(HttpMethod.Post, "api/Notification")
             {
-                Content = new StringContent("{\"emailTemplate\":2,\"TransactionId\":" + Data.TxnBA + ",\"NotifyPayorId\":" + Data.A + "}", Encoding.UTF8, "application/json")
+                Content = new StringContent("{\"emailTemplate\":2,\"TransactionId\":" + transactionId + ",\"NotifyPayorId\":" + Data.A + "}", Encoding.UTF8, "application/json")
             };
             var answer = Api.Send(request).Content.ReadAsStringAsync().Result;
             return new[] { answer, File.ReadAllText(Directory.GetFiles(Pickup).Except(before).Single()) };
@@ -31,7 +32,7 @@ namespace PABHtml.Tests
             Directory.CreateDirectory(Documents);
             File.WriteAllText(Path.Combine(Documents, "stored.bin"), "attached");
 
-            var sent = Notify();
+            var sent = Notify(Data.TxnBA);
             Assert.Equal("\"ok\"", sent[0]);
             Assert.Contains("To: " + Data.UserA + "@alpha.test", sent[1]);
             foreach (var text in new[] { "Disputed", "Beta", "Alpha", "Freight", "Invoice", "Wrong amount", "Billing", "notice.pdf" })
@@ -44,10 +45,24 @@ namespace PABHtml.Tests
             foreach (var name in new[] { "stored.bin", "notice.pdf" })
                 File.Delete(Path.Combine(Documents, name));
 
-            var sent = Notify();
+            var sent = Notify(Data.TxnBA);
             Assert.Equal("\"ok\"", sent[0]);
             Assert.Contains("Wrong amount", sent[1]);
             Assert.DoesNotContain("notice.pdf", sent[1]);
+        }
+
+        [Fact]
+        public void AttachmentCopyStaysInTheTransactionsFolder()
+        {
+            var documents = Path.Combine(Api.WebRoot, "documents", Data.TxnAB.ToString(), "1", Data.A.ToString());
+            Directory.CreateDirectory(documents);
+            File.WriteAllText(Path.Combine(documents, "stored.bin"), "attached");
+            using (var db = Api.Db())
+                db.Execute("update TransactionAttachments set FilePath = '../../up.pdf' where TransactionId = @TxnAB", new { Data.TxnAB });
+
+            Assert.Contains("up.pdf", Notify(Data.TxnAB)[1]);
+            Assert.True(File.Exists(Path.Combine(documents, "up.pdf")));
+            Assert.False(File.Exists(Path.Combine(documents, "../../up.pdf")));
         }
     }
 }

@@ -81,14 +81,14 @@ namespace PABHtml.Controllers
 
             try
             {
-                if (!System.IO.File.Exists(string.Format("{0}/{1}", root, file.FilePath)))
-                    System.IO.File.Copy(string.Format("{0}/{1}", root, file.FileName), string.Format("{0}/{1}", root, file.FilePath));
+                if (!System.IO.File.Exists(string.Format("{0}/{1}", root, Path.GetFileName(file.FilePath))))
+                    System.IO.File.Copy(string.Format("{0}/{1}", root, file.FileName), string.Format("{0}/{1}", root, Path.GetFileName(file.FilePath)));
 
-                return string.Format("{0}\\{1}", root, file.FilePath);
+                return string.Format("{0}\\{1}", root, Path.GetFileName(file.FilePath));
             }
             catch 
             {
-                return string.Format("{0}\\{1}.{2}", root, file.FileName, file.FileExtension);                
+                return string.Format("{0}\\{1}", root, file.FileName);                
             }
             
             
