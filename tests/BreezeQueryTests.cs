@@ -1,9 +1,11 @@
 using System.Linq;
+using System.Security.Authentication;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Routing;
 using Newtonsoft.Json.Linq;
 using PABHtml.Controllers;
+using PABHtml.Infrastructure.AuthAttributes;
 using Xunit;
 
 namespace PABHtml.Tests
@@ -96,6 +98,12 @@ namespace PABHtml.Tests
         {
             var refusal = Api.Get("breeze/Breeze/Test", Data.UserA);
             Assert.Equal("You do not have the necessary permission to perform this action", (string)refusal["ExceptionMessage"]);
+
+            // The lowest permission lets a signed-in user through, and no one else.
+            Api.SignIn(Data.UserA);
+            new RestrictAccessAttribute(Permissions.p1).OnActionExecuting(null);
+            Api.SignIn(null);
+            Assert.Throws<AuthenticationException>(() => new RestrictAccessAttribute(Permissions.p1).OnActionExecuting(null));
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace PABHtml.Infrastructure.AuthAttributes
             var userId = WebSecurity.CurrentUserId;
 
          
-            if (required != Permissions.p1)
+            if (!isauth || userId < 0 || required != Permissions.p1)
             {
                 throw new AuthenticationException("You do not have the necessary permission to perform this action");
             }
