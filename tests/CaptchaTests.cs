@@ -17,6 +17,7 @@ namespace PABHtml.Tests
                 Assert.Equal(System.Drawing.Imaging.ImageFormat.Gif.Guid, image.RawFormat.Guid);
                 Assert.Equal(background.Size, image.Size);
             }
+            Assert.NotEqual((string)Api.Get("api/Captcha"), (string)Api.Get("api/Captcha"));
         }
     }
 }

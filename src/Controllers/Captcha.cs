@@ -2,7 +2,9 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
+using System.Security.Cryptography;
 using System.Web;
 using System.Web.Http;
 
@@ -14,7 +16,10 @@ namespace PABHtml.Controllers
 
         public byte[] Get()
         {
-            var text = "ANGEL";
+            var bytes = new byte[5];
+            using (var random = RandomNumberGenerator.Create())
+                random.GetBytes(bytes);
+            var text = new string(bytes.Select(b => (char)('A' + b % 26)).ToArray());
 
 
 
@@ -31,13 +36,15 @@ namespace PABHtml.Controllers
             if (File.Exists(fileName))
             {
                 try
-                { FileStream fs = File.OpenRead(fileName);
-
+                { using (FileStream fs = File.OpenRead(fileName))
+                    {
                     byte[] b = new byte[fs.Length];
 
                     fs.Read(b, 0, (int)fs.Length);
 
                     textfileBytes = b;
+                    }
+                    File.Delete(fileName);
                 }
 
                 catch (IOException e)
@@ -78,6 +85,8 @@ namespace PABHtml.Controllers
 
                 aGraphics.Flush();
 
+                aFont.Dispose();
+
             }
 
             //Random file name is generated and Captcha file is save in that file name
@@ -86,6 +95,9 @@ namespace PABHtml.Controllers
 
             aBitmap.Save(Path.Combine(Path.GetTempPath(), fName), ImageFormat.Gif);
 
+            aGraphics.Dispose();
+            aBrush.Dispose();
+            aImage.Dispose();
             aBitmap.Dispose();
 
             aGraphics = null;
