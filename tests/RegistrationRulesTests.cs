@@ -17,7 +17,7 @@ namespace PABHtml.Tests
                 var state = db.ExecuteScalar<int>("insert into States default values returning Id");
                 return new LoginRegistrationModel
                 {
-                    v_companyname = "Acme", v_bba = "123", v_bba_confirm = "123", v_tin = "12345678901", v_email = "ann@acme.com",
+                    v_companyname = "Acme", v_bba = "123", v_bba_confirm = "123", v_tin = "123456789", v_email = "ann@acme.com",
                     v_city = "Austin", v_state = state, v_bank = bank, v_cbank = bank, v_cba = "456", v_cba_confirm = "456",
                     v_routingNumber = "123456789", v_routingNumber_confirm = "123456789",
                     v_cr_routingNumber = "987654321", v_cr_routingNumber_confirm = "987654321",
@@ -48,7 +48,8 @@ namespace PABHtml.Tests
             model.v_state = -1;
             model.v_cba_confirm = "999";
             model.v_routingNumber = model.v_routingNumber_confirm = "12";
-            Assert.Equal(new[] { "Credit Account Number does not match", "Debit Routing Number not valid", "Provided bank not valid", "Provided state not valid" }, Failures(model));
+            model.v_tin = "12345678901";
+            Assert.Equal(new[] { "Credit Account Number does not match", "Debit Routing Number not valid", "Provided bank not valid", "Provided Fed Tax ID Number not valid", "Provided state not valid" }, Failures(model));
         }
     }
 }

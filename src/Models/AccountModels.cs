@@ -53,7 +53,7 @@ namespace PABHtml.Models
         [EqualTo("v_bba", "Debit Account Number does not match")]
         public string v_bba_confirm { get; set; }
 
-        [RegularExpression("^([0-9]{11})$", ErrorMessage = "Provided Fed Tax ID Number not valid")]
+        [RegularExpression("^([0-9]{9})$", ErrorMessage = "Provided Fed Tax ID Number not valid")]
         [Required(ErrorMessage = "Fed Tax ID Number is required")]
         public string v_tin { get; set; }
 
