@@ -128,7 +128,7 @@ namespace PABHtml.Controllers
                     }
                     catch (Exception)
                     {
-
+                        File.Delete(pathToDirectory);
                     }
 
                 }
@@ -137,7 +137,7 @@ namespace PABHtml.Controllers
             }
             catch (System.Exception)
             {
-                return null;
+                throw;
             }
 
         }
@@ -182,6 +182,10 @@ namespace PABHtml.Controllers
             var result = new FileResult();
 
             var file = _repository.getAttachmentById(id).FirstOrDefault();
+            if (file == null)
+            {
+                throw new HttpResponseException(HttpStatusCode.NotFound);
+            }
             file.ViewableByOtherParty = toPublic;
             _repository.UpdateTransactionAttachment(file);
 
@@ -198,15 +202,19 @@ namespace PABHtml.Controllers
 
 
             var fileAttachment = _repository.getAttachmentById(id).FirstOrDefault();
+            if (fileAttachment == null)
+            {
+                throw new HttpResponseException(HttpStatusCode.NotFound);
+            }
             var transaction = _repository.getTransactionById(fileAttachment.TransactionId.Value).FirstOrDefault();
 
             var fullPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", root, transaction.Id, fileAttachment.AttachmentType, transaction.User.CustomerId, fileAttachment.FileName);
             if (System.IO.File.Exists(fullPath))
             {
                 System.IO.File.Delete(fullPath);
-                _repository.RemoveTransactionAttachment(id);
                 
             }
+            _repository.RemoveTransactionAttachment(id);
 
             return result;
 
