@@ -1,10 +1,10 @@
-using Dapper;
 using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net.Configuration;
 using System.Net.Http;
 using System.Text;
+using Dapper;
 using Xunit;
 
 namespace PABHtml.Tests
@@ -14,7 +14,7 @@ namespace PABHtml.Tests
         static readonly string Pickup = ((SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp")).SpecifiedPickupDirectory.PickupDirectoryLocation;
         static readonly string Documents = Path.Combine(Api.WebRoot, "documents", Data.TxnBA.ToString(), "1", Data.A.ToString());
 
-        // Asks for the notice on the transaction that B bills A for and A disputes; returns the answer and the message written.
+        // Asks for the notice on a transaction of A's, for A's user; returns the answer and the message written.
         static string[] Notify(int transactionId)
         {
             var before = Directory.GetFiles(Pickup);
