@@ -79,12 +79,13 @@ namespace PABHtml.Controllers
             if (!System.IO.File.Exists(string.Format("{0}/{1}", root, file.FileName)))
                 return "Not Found";
 
+            var copyName = Path.GetFileName(file.FilePath);
             try
             {
-                if (!System.IO.File.Exists(string.Format("{0}/{1}", root, Path.GetFileName(file.FilePath))))
-                    System.IO.File.Copy(string.Format("{0}/{1}", root, file.FileName), string.Format("{0}/{1}", root, Path.GetFileName(file.FilePath)));
+                if (!System.IO.File.Exists(string.Format("{0}/{1}", root, copyName)))
+                    System.IO.File.Copy(string.Format("{0}/{1}", root, file.FileName), string.Format("{0}/{1}", root, copyName));
 
-                return string.Format("{0}\\{1}", root, Path.GetFileName(file.FilePath));
+                return string.Format("{0}\\{1}", root, copyName);
             }
             catch 
             {
