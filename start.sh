@@ -14,7 +14,13 @@ if [ -n "$missing" ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
 fi
 
-pg_ctlcluster "$(ls /usr/lib/postgresql | tail -n 1)" main start 2>/dev/null || true
+version=$(ls /usr/lib/postgresql | tail -n 1)
+if ! pg_isready -h 127.0.0.1 -q; then
+    # Nothing answers, so a socket lock left by a server that was killed is stale; its process number
+    # may belong to another process by now, and PostgreSQL would refuse to start.
+    rm -f /var/run/postgresql/.s.PGSQL.*.lock
+    pg_ctlcluster "$version" main start || { tail -n 5 "/var/log/postgresql/postgresql-$version-main.log"; exit 1; }
+fi
 timeout 60 bash -c 'until pg_isready -h 127.0.0.1 -q; do sleep 1; done'
 su postgres -c "psql -tAc \"select 1 from pg_roles where rolname = 'pab'\"" | grep -q 1 ||
     su postgres -c "psql -c \"create role pab login password 'pab'\""
