@@ -18,7 +18,7 @@ namespace PABHtml
            
 
             //Startup
-            PABHtml.App_Start.Bootstrapper.Intit();
+            Bootstrapper.Init();
             MediaTypeFormatterCollection formatters = GlobalConfiguration.Configuration.Formatters;
             formatters.Remove(formatters.XmlFormatter);
 

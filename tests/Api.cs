@@ -30,7 +30,7 @@ namespace PABHtml.Tests
             AppDomain.CurrentDomain.SetData(".appPath", WebRoot + "/");
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             AppDomain.CurrentDomain.SetData(".:!MonoAspNetHostedApp!:.", "yes");
-            Bootstrapper.Intit();
+            Bootstrapper.Init();
             var config = new HttpConfiguration();
             WebApiConfig.Register(config);
             config.DependencyResolver = GlobalConfiguration.Configuration.DependencyResolver;

@@ -11,7 +11,7 @@ namespace PABHtml.App_Start
 {
     public static class Bootstrapper
     {
-        public static void Intit()
+        public static void Init()
         {
             GlobalConfiguration.Configuration.DependencyResolver = new RepositoryResolver();
             WebSecurity.InitializeDatabaseConnection("PayAnyBizDB", "UserProfile", "UserId", "UserName", autoCreateTables: false);
