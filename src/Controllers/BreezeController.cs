@@ -32,55 +32,55 @@ namespace PABHtml.Controllers
         [HttpPost]
         public SaveResult SaveChanges(JObject saveBundle)
         {
-            return (((PABRepository)_repository).SaveChanges(saveBundle));
+            return ((PABRepository)_repository).SaveChanges(saveBundle);
         }
 
         [HttpGet]
         public IQueryable<Transaction> Transactions()
         {
-            return (((PABRepository)_repository).getCustomerTransactions());
+            return ((PABRepository)_repository).getCustomerTransactions();
         }
 
         [HttpGet]
         public IQueryable<TransactionRelatedNumber> TransactionRelatedNumbers()
         {
-            return (((PABRepository)_repository).getTransactionRelatedNumbers());
+            return ((PABRepository)_repository).getTransactionRelatedNumbers();
         }
 
         [HttpGet]
         public IQueryable<TransactionDisputeDetail> TransactionDisputeDetails()
         {
-            return (((PABRepository)_repository).getTransactionDisputeDetail());
+            return ((PABRepository)_repository).getTransactionDisputeDetail();
         }
 
         [HttpGet]
         public IQueryable<TransactionComment> TransactionComments()
         {
-            return (((PABRepository)_repository).getTransactionComments());
+            return ((PABRepository)_repository).getTransactionComments();
         }
 
         [HttpGet]
         public IQueryable<PABTask> Tasks()
         {
-            return (((PABRepository)_repository).getTasks());
+            return ((PABRepository)_repository).getTasks();
         }
 
         [HttpGet]
         public IQueryable<TransactionHistory> TransactionHistory()
         {
-            return (((PABRepository)_repository).getTransactionHistory()).OrderByDescending(h => h.MofidiedOn);
+            return ((PABRepository)_repository).getTransactionHistory().OrderByDescending(h => h.MofidiedOn);
         }
 
         [HttpGet]
         public IQueryable<TransactionAttachment> Attachment()
         {
-            return (((PABRepository)_repository).getAttachments());
+            return ((PABRepository)_repository).getAttachments();
         }
 
         [HttpGet]
         public IQueryable<User> Users()
         {
-            return (((PABRepository)_repository).getUsers());
+            return ((PABRepository)_repository).getUsers();
         }
 
         [HttpGet]
@@ -92,7 +92,7 @@ namespace PABHtml.Controllers
         [HttpGet]
         public IQueryable<Customer> Payors()
         {
-            return ((PABRepository)_repository).getCustomers().AsQueryable(); ;
+            return ((PABRepository)_repository).getCustomers().AsQueryable();
         }
 
         [HttpGet]
@@ -119,7 +119,7 @@ namespace PABHtml.Controllers
                 var BizAreas = ((PABRepository)_repository).getBizAreas();
                 var TransactionStatuses = ((PABRepository)_repository).getTransactionStatuses();
                 var TransactionTypes = ((PABRepository)_repository).getTransactionTypes();
-                var customernew = ((PABRepository)_repository).getCurrent();
+                var currentCustomer = ((PABRepository)_repository).getCurrent();
 
                 var DisputeReasons = ((PABRepository)_repository).getDisputeReasons();
                 var DisputeCategories = ((PABRepository)_repository).getDisputeCategories();
@@ -130,13 +130,9 @@ namespace PABHtml.Controllers
                 var CurrentUserId = WebSecurity.CurrentUserId;
                 var CurrentUserName = WebSecurity.CurrentUserName;
 
-                var logggedUsersPerCustomer = new { CurrentUserId, CurrentUserName, IsAuthenticated };
+                var currentLoggedUser = new { CurrentUserId, CurrentUserName, IsAuthenticated };
 
-
-
-
-
-                return new { BizAreas, TransactionStatuses, TransactionTypes, Customers = customers, Current = customernew, DisputeReasons, DisputeCategories, Cities, Countries, States, CurrentLoggedUser = logggedUsersPerCustomer };
+                return new { BizAreas, TransactionStatuses, TransactionTypes, Customers = customers, Current = currentCustomer, DisputeReasons, DisputeCategories, Cities, Countries, States, CurrentLoggedUser = currentLoggedUser };
             }
             return new { ErrorCustomerNull = true };
         }
@@ -146,21 +142,10 @@ namespace PABHtml.Controllers
         {
             var transactionCount = ((PABRepository)_repository).getTransactionCounts();
 
-            int BillerAll = transactionCount.BillerAll;
-            int BillerApproved = transactionCount.BillerApproved;
-            int BillerDisputed = transactionCount.BillerDisputed;
-            int BillerPending = transactionCount.BillerPending;
-            int BillerVerified = transactionCount.BillerVerified;
-            int PayorAll = transactionCount.PayorAll;
-            int PayorApproved = transactionCount.PayorApproved;
-            int PayorDisputed = transactionCount.PayorDisputed;
-            int PayorPending = transactionCount.PayorPending;
-            int PayorVerified = transactionCount.PayorVerified;
-
             return new
             {
-                BillerAll, BillerApproved, BillerDisputed, BillerPending, BillerVerified,
-                PayorAll, PayorApproved, PayorDisputed, PayorPending, PayorVerified
+                transactionCount.BillerAll, transactionCount.BillerApproved, transactionCount.BillerDisputed, transactionCount.BillerPending, transactionCount.BillerVerified,
+                transactionCount.PayorAll, transactionCount.PayorApproved, transactionCount.PayorDisputed, transactionCount.PayorPending, transactionCount.PayorVerified
             };
         }
 
