@@ -30,7 +30,7 @@ namespace PABHtml.Controllers
         private byte[] ReadBytes(string fileName)
         {
 
-            byte[] textfileBytes = new byte[0];
+            byte[] imageBytes = new byte[0];
 
 
             if (File.Exists(fileName))
@@ -42,7 +42,7 @@ namespace PABHtml.Controllers
 
                     fs.Read(b, 0, (int)fs.Length);
 
-                    textfileBytes = b;
+                    imageBytes = b;
                     }
                     File.Delete(fileName);
                 }
@@ -54,7 +54,7 @@ namespace PABHtml.Controllers
             }
 
            
-            return textfileBytes;
+            return imageBytes;
         }
   
  
@@ -89,22 +89,20 @@ namespace PABHtml.Controllers
 
             }
 
-            //Random file name is generated and Captcha file is save in that file name
+            //Random file name is generated and the captcha is saved under that file name
 
-            String fName = new Random().Next().ToString() + ".gif";
+            String fileName = new Random().Next().ToString() + ".gif";
 
-            aBitmap.Save(Path.Combine(Path.GetTempPath(), fName), ImageFormat.Gif);
+            aBitmap.Save(Path.Combine(Path.GetTempPath(), fileName), ImageFormat.Gif);
 
             aGraphics.Dispose();
             aBrush.Dispose();
             aImage.Dispose();
             aBitmap.Dispose();
 
-            aGraphics = null;
+            //Return the random file name in order to generate the captcha.
 
-            //Return the randam file name in order to genreate caotcha.
-
-            return fName;
+            return fileName;
 
         }
 
