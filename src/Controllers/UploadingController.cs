@@ -52,10 +52,6 @@ namespace PABHtml.Controllers
 
             try
             {
-                StringBuilder sb = new StringBuilder();
-
-
-
                 // If there are form fields, aggregate them (FormData) into a friendlier format
 
                 await Request.Content.ReadAsMultipartAsync(provider);
@@ -122,7 +118,7 @@ namespace PABHtml.Controllers
                         var success = _repository.AddTransactionAttachment(newAttachment);
                         if (success)
                         {
-                            filesToResult.Add(new FileDesc(fileName, pathToDirectory, fileInfo.Length / 1024, (Path.GetExtension(fileName)), false, fileDescription));
+                            filesToResult.Add(new FileDesc(fileName, pathToDirectory, fileInfo.Length / 1024, fileExtension, false, fileDescription));
                         }
 
                     }
@@ -176,7 +172,7 @@ namespace PABHtml.Controllers
             return result;
 
         }
-        // POST Api/XYZ/Id?toPublic=1
+        // POST api/Uploading/5?toPublic=true
         public FileResult Post(int id, bool toPublic)
         {
             var result = new FileResult();
@@ -193,7 +189,7 @@ namespace PABHtml.Controllers
 
         }
 
-        // DELETE Api/XYZ/Id
+        // DELETE api/Uploading/5
         public FileResult Delete(int id)
         {
             var result = new FileResult();

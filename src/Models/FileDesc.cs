@@ -20,14 +20,14 @@ namespace PABHtml.Models
         [DataMember]
         public string description { get; set; }
 
-        public FileDesc(string n, string p, long s, string fe, bool isPublic, string descript)
+        public FileDesc(string name, string path, long size, string fileExtension, bool isPublic, string description)
         {
-            this.name = n;
-            this.path = p;
-            this.size = s;
-            this.fileExtension = fe;
+            this.name = name;
+            this.path = path;
+            this.size = size;
+            this.fileExtension = fileExtension;
             this.publicFile = isPublic;
-            this.description = descript;
+            this.description = description;
         }
     }
 }
