@@ -64,7 +64,6 @@ namespace PABHtml.Infrastructure.CustomValidationAttributes
 
     public class EqualTo : ValidationAttribute
     {
-        int Mode;
         string Field;
         public EqualTo(string Field, string ErrorMessage = "Not Match")
             : base(ErrorMessage)
@@ -76,9 +75,9 @@ namespace PABHtml.Infrastructure.CustomValidationAttributes
 
             var instance = context.ObjectInstance;
             var type = instance.GetType();
-            var Value = type.GetProperty(Field).GetValue(instance, null);
-            if (Value != null)
-                if (!Value.Equals(value))
+            var otherValue = type.GetProperty(Field).GetValue(instance, null);
+            if (otherValue != null)
+                if (!otherValue.Equals(value))
                     return new ValidationResult(ErrorMessage);
 
             return ValidationResult.Success;
@@ -100,11 +99,11 @@ namespace PABHtml.Infrastructure.CustomValidationAttributes
 
             var instance = context.ObjectInstance;
             var type = instance.GetType();
-            var Value = type.GetProperty(Field).GetValue(instance, null);
+            var otherValue = type.GetProperty(Field).GetValue(instance, null);
             int user_mode = int.Parse(type.GetProperty("user_mode").GetValue(instance, null).ToString());
             if (user_mode != Mode)
-                if (Value != null)
-                    if (!Value.Equals(value))
+                if (otherValue != null)
+                    if (!otherValue.Equals(value))
                         return new ValidationResult(ErrorMessage);
 
             return ValidationResult.Success;

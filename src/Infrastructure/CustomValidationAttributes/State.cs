@@ -18,8 +18,8 @@ namespace PABHtml.Infrastructure.CustomValidationAttributes
                 // Non-numeric or out-of-range text makes int.Parse throw, which the catch turns
                 // into an error.
                 int stateId = int.Parse(value.ToString());
-                PABRepository _repo = new PABRepository();
-                PAB.Model.State state = _repo.getStateById(stateId);
+                PABRepository repository = new PABRepository();
+                PAB.Model.State state = repository.getStateById(stateId);
                 if (state == null)
                 {
                     return new ValidationResult(this.ErrorMessage);                  
